@@ -1,6 +1,5 @@
 using Assets.Define;
 using Assets.Progress;
-using Assets.tools;
 using Assets.ui;
 using loader;
 
@@ -27,7 +26,7 @@ public class GameLoader : MonoBehaviour
 	{
 		LoaderNetworkAPM.SetDeviceStatic(SystemInfo.deviceUniqueIdentifier);
 		LoaderNetworkAPM.SetDeviceNameStatic(SystemInfo.deviceName);
-		LoaderNetworkAPM.SetOSNameStatic(SystemInfo.operatingSystem);
+		LoaderNetworkAPM.SetOSVertionStatic(SystemInfo.operatingSystem);
 	}
 
     // Use this for initialization

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using Assets.CSUnpack;
 using Assets.ui;
-using Com4JGame;
 using System.Security.Cryptography;
 using Assets.Define;
 using loader;

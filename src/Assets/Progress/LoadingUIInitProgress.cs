@@ -9,8 +9,7 @@ namespace Assets.Progress
         public override void Start()
         {
             base.Start();
-            LoadingUI.Init();
-            End();
+            GameLoader.instance.StartCoroutine(InitLoadingUI());
         }
 
         /// <summary>
