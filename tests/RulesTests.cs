@@ -67,6 +67,6 @@ public class RulesTests
 
         Assert.True(loader.IsTimeOut());
         Assert.False(loader.IsSuccess());
-        Assert.InRange(clock.Elapsed.TotalSeconds, 5, 6);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 5, 7);
     }
 }

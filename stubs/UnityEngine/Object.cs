@@ -309,9 +309,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Unloads the scene: its objects and coroutines.</summary>
+        /// <summary>Unloads the scene: its objects and coroutines; the next frame's delta counts from now.</summary>
         public static void Clear()
         {
+            lastFrameTime = Time.unscaledTime;
             GameObject.roots.Clear();
             coroutines.Clear();
         }
