@@ -12,11 +12,16 @@ done
 player=stubs/Player/bin/Debug/net48
 game=stubs/Game/bin/Debug/net48/Game.dll
 md5=$(md5sum "$game" | cut -d' ' -f1)
-cdn=run/cdn/cdn.example/1/android_cn/release_android-5-5-5
-rm -rf "$cdn" "$player/StreamingAssets"
-mkdir -p "$cdn" "$player/StreamingAssets"
-cp "$game" "$cdn/$md5"
-printf '%s\n%s' "$md5" $(( ($(stat -c %s "$game") + 1023) / 1024 )) > "$cdn/version"
+# EXAMINE_VERSION=5.5.4 adds that third line to version: the version of the build under examination.
+for cdn in run/cdn/cdn.example/1/android_cn/release_android-5-5-5 \
+        run/cdn/cdn-test.example/beta/android_cn/release_android-5-5-5_Examine; do
+    rm -rf "$cdn"
+    mkdir -p "$cdn"
+    cp "$game" "$cdn/$md5"
+    printf '%s\n%s%s' "$md5" $(( ($(stat -c %s "$game") + 1023) / 1024 )) "${EXAMINE_VERSION:+$'\n'$EXAMINE_VERSION}" > "$cdn/version"
+done
+rm -rf "$player/StreamingAssets"
+mkdir -p "$player/StreamingAssets"
 cp "$game" "$player/StreamingAssets/$md5"
 printf '%s' "$md5" > "$player/StreamingAssets/dllversion"
 
