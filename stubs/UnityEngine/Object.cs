@@ -29,6 +29,8 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A copy of the object and its children joins the scene and wakes; its components keep the
+        /// original's field values, references shallow-copied (not re-pointed into the copy as Unity does).</summary>
         public static Object Instantiate(Object original)
         {
             GameObject copy = Copy((GameObject)original);
