@@ -168,7 +168,7 @@ public class LoaderNetworkAPM
         var sb = new StringBuilder();
         sb.AppendFormat("&server_id={0}", this.iServer);
         sb.AppendFormat("&uid={0}", this.iUid);
-        sb.AppendFormat("&log_time={0}", (((((now.Year.ToString() + now.Month.ToString()) + now.Day.ToString()) + now.Hour.ToString()) + now.Minute.ToString()) + now.Second.ToString()));
+        sb.AppendFormat("&log_time={0}", now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture));
         sb.AppendFormat("&code={0}", iErrorCode);
         sb.AppendFormat("&code_msg={0}", mErrorData);
         sb.AppendFormat("&did={0}", this.mDeviceId);
@@ -228,6 +228,10 @@ public class LoaderNetworkAPM
             }
             catch (WebException exception)
             {
+                if (exception.Response != null)
+                {
+                    exception.Response.Close();
+                }
                 var info = string.Format("APM-DNS Status:{0} ", exception.Status);
                 Debug.Log("<color=red>" + info + "</color>");
 

@@ -34,7 +34,7 @@ public abstract class LoaderTest : IDisposable
         Application.version = "5.5.5";
         PathDefine.mLocalPath = Application.persistentDataPath = Path.Combine(root, "PersistentData");
         PathDefine.mStreamingPath = Application.streamingAssetsPath = new Uri(Path.Combine(root, "StreamingAssets")).AbsoluteUri;
-        InitPlatform.IsCDNDebug = false;
+        InitPlatform.IsCDNDebug = InitPlatform.IsWindows = InitPlatform.IsBanShu = false;
         InitMiniGame.AppId = InitMiniGame.MiniGameId = 0;
         LoadingDllProgress.mCheckExamineVersion = true;
 

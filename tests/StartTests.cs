@@ -62,7 +62,7 @@ public class StartTests : LoaderTest
     }
 
     [Fact]
-    public void TheCdnScreenSetsThePathOfEachButton()
+    public void TheCdnScreenSetsThePathOfEachButtonAndStaysShutInAWindowsReleaseBanShuBuild()
     {
         InitPlatform.IsCDNDebug = true;
         var expected = new[]
@@ -86,6 +86,12 @@ public class StartTests : LoaderTest
             Assert.Null(GameObject.Find("SelectCDN(Clone)"));
             Assert.True(RunUntil(() => Printed("Load Dll Version:" + button[1] + "/version")), Output);
         }
+
+        InitPlatform.IsWindows = InitPlatform.IsBanShu = true;
+        PlayerLoop.Clear();
+        StartPlayer();
+        Assert.True(RunUntil(() => Printed("Load Dll Version:http://cdn.example/1/android_cn/banshu_pc_555/version")), Output);
+        Assert.Null(GameObject.Find("SelectCDN(Clone)"));
     }
 
     [Fact]

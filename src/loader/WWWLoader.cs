@@ -22,13 +22,18 @@ namespace loader
                 {
                     mWWW.Dispose();
                 }
+                if (mAssetBundle != null)
+                {
+                    mAssetBundle.Unload(true);
+                    mAssetBundle = null;
+                }
             }
             catch (Exception _e)
             {
             }
             if (mNoCache)
             {
-                mWWW = new WWW(_url + "?time=" + DateTime.Now.Ticks);
+                mWWW = new WWW(_url + (_url.Contains("?") ? "&" : "?") + "time=" + DateTime.Now.Ticks);
             }
             else
             {
@@ -121,7 +126,7 @@ namespace loader
             {
                 mAssetBundle = mWWW.assetBundle;
 
-                TextAsset asset = (TextAsset)mAssetBundle.mainAsset;
+                TextAsset asset = mAssetBundle.mainAsset as TextAsset;
                 if (asset != null)
                 {
                     return asset.bytes;

@@ -64,7 +64,10 @@ namespace Assets.Progress
                 else if(InitPlatform.IsBanShu)
                 {   //板署
                     if(InitPlatform.IsRelease)
+                    {
                         path = "http://cdn.example/1/android_cn/banshu_pc_555";
+                        m_showView = false;
+                    }
                     else
                         path = "http://cdn-test.example/beta/android_cn/banshu_pc_555";
                 }

@@ -43,6 +43,7 @@ namespace Assets.Progress
                 if (File.Exists(PathDefine.mLocalPath + "/" + gameDllName))
                 {
                     OnUnpacked();
+                    loader.Release();
                     yield break;
                 }
 
