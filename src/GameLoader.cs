@@ -1,7 +1,5 @@
-using Assets.Define;
 using Assets.Progress;
 using Assets.ui;
-using loader;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Assets.ui;
-using UnityEngine;
 
 /// <summary>
 /// 初始化游戏ID.

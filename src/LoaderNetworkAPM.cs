@@ -1,4 +1,3 @@
-using loader;
 using System;
 using System.Net;
 using System.Text;

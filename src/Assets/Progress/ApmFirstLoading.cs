@@ -1,9 +1,4 @@
 using UnityEngine;
-using System;
-using Assets.ui;
-using Assets.Define;
-using loader;
-using System.Security.Cryptography;
 
 namespace Assets.Progress
 {

@@ -1,11 +1,3 @@
-using UnityEngine;
-using System;
-using Assets.ui;
-using System.Security.Cryptography;
-using Assets.Define;
-using loader;
-using System.Net.NetworkInformation;
-
 namespace Assets.Progress
 {
     public class LoadingExamineVersion

@@ -1,11 +1,7 @@
-using System;
 using UnityEngine;
 
 using System.Collections;
 
-using loader;
-using Assets.ui;
-using System.Collections.Generic;
 using Assets.Define;
 
 namespace Assets.Progress
