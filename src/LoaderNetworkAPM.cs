@@ -149,7 +149,6 @@ public class LoaderNetworkAPM
     public void SendErrorCode(int errorCode, uint uid = 0, string delay = "0", string host = "", uint port = 0, Action callback = null)
     {
         this.mCallBack = callback;
-        var error = (uint)errorCode;
         iUid = uid != 0 ? uid.ToString() : iUid;
         UnicomProxyItem item = new UnicomProxyItem
         {
@@ -219,8 +218,7 @@ public class LoaderNetworkAPM
                 var response = request.GetResponse();
                 stream = response.GetResponseStream();
                 var reader = new System.IO.StreamReader(stream);
-                string str = reader.ReadToEnd();
-                result = str;
+                result = reader.ReadToEnd();
                 reader.Close();
                 stream.Close();
                 response.Close();
@@ -306,7 +304,7 @@ public class LoaderNetworkAPM
         {
             isDNS = false;
             Asyncdelegate caller = new Asyncdelegate(this.Commit);
-            IAsyncResult result = caller.BeginInvoke(null, null, caller);
+            caller.BeginInvoke(null, null, caller);
         }
     }
 }

@@ -44,7 +44,6 @@ namespace Assets.Progress
             WWWLoader _loader = new WWWLoader(true);
             _loader.Load(_versionUrl);
             int _times = 0;
-            float _progress = 0;
             while (true)
             {
                 if (_loader.IsSuccess())
@@ -61,7 +60,7 @@ namespace Assets.Progress
                 }
                 else
                 {
-                    _progress = _loader.GetProgress();
+                    _loader.GetProgress();
                     if (_loader.IsDone())
                     {
                         if (_loader.IsTimeOut())
@@ -96,7 +95,6 @@ namespace Assets.Progress
         {
             string _cdnHost = PathDefine.GetCDNIP();
             string _path = PathDefine.mCDNPath;
-            string _versionUrl = _path + "/version?time=" + DateTime.Now.Ticks;
 
             //上报代码 APM
             ApmFirstLoading.SendFirstLoadingLog(2001);
@@ -116,8 +114,7 @@ namespace Assets.Progress
                 _oldGameVersion = File.ReadAllText(PathDefine.mLocalPath + "/GameVersion");
             }
 
-            string _tempStr = mVersionText;
-            string[] _tempArr = _tempStr.Split('\n');
+            string[] _tempArr = mVersionText.Split('\n');
             _newGameVersion = _tempArr[0];
             if (_tempArr.Length > 1)
             {
@@ -165,12 +162,11 @@ namespace Assets.Progress
                 _loader = new WWWLoader(false);
                 _loader.Load(_url);
 
-                float _lastProgress = 0;
                 _times = 0;
 
                 while (!_loader.IsSuccess())
                 {
-                    _lastProgress = _loader.GetProgress();
+                    _loader.GetProgress();
 
                     if (_loader.IsDone())
                     {

@@ -25,7 +25,7 @@ namespace Assets.Progress
             }
 
             GameObject _asset = _asyncRequest.asset as GameObject;
-            GameObject _ui = GameObject.Instantiate(_asset) as GameObject;
+            GameObject _ui = GameObject.Instantiate(_asset);
             GameObject _driverGO = GameObject.Find("Driver");
             _ui.transform.SetParent(_driverGO.transform);
             _ui.name = "LoadingCanvas";

@@ -45,7 +45,7 @@ namespace Assets.Progress
             {
                 return;
             }
-            _item.SetEndCallback(new System.Action(this.Next));
+            _item.SetEndCallback(this.Next);
             this.m_list.Add(_item);
         }
 
