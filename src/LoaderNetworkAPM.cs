@@ -274,7 +274,7 @@ public class LoaderNetworkAPM
                 response.Close();
                 output = r.IsMatch(ipArray[0]) ? ipArray[0] : "0";
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return "0";
             }

@@ -28,7 +28,7 @@ namespace loader
                     mAssetBundle = null;
                 }
             }
-            catch (Exception _e)
+            catch (Exception)
             {
             }
             if (mNoCache)

@@ -51,7 +51,7 @@ namespace Assets.Define
                 IPAddress[] ipAddress = hostEntry.AddressList;
                 return ipAddress[0].ToString();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return "找不到指定的Host:" + name;
             }

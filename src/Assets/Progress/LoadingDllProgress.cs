@@ -321,7 +321,7 @@ namespace Assets.Progress
 
                 return _oldVersion;
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return _newVersion;
             }
