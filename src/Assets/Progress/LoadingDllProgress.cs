@@ -13,7 +13,7 @@ namespace Assets.Progress
 {
     public class LoadingDllProgress : AbsProgress
     {
-        private int mStyleName = 1;
+        private int mStyle = 1;
         public static bool mCheckExamineVersion = true;
 
         private string mVersionText = string.Empty;
@@ -246,24 +246,22 @@ namespace Assets.Progress
 
             //设置样式
             MethodInfo _setStyle = _driverType.GetMethod("SetStyle");
-            _setStyle.Invoke(_driver, new object[] { this.mStyleName });
+            _setStyle.Invoke(_driver, new object[] { this.mStyle });
 
             int _appId = InitMiniGame.AppId;
-            int _minigameId = InitMiniGame.MiniGameId;
-            string _miniamename = InitMiniGame.MiniGameName;
 
-            MethodInfo _setLogin = _driverType.GetMethod("SetAppId");
-            if (_setLogin != null)
+            MethodInfo _setAppId = _driverType.GetMethod("SetAppId");
+            if (_setAppId != null)
             {
-                _setLogin.Invoke(_driver, new object[] { _appId });
+                _setAppId.Invoke(_driver, new object[] { _appId });
             }
 
             if (_appId == 2 || _appId == 3)
             {
-                MethodInfo _miniGameID = _driverType.GetMethod("SetMiniGame");
-                if (_miniGameID != null)
+                MethodInfo _setMiniGame = _driverType.GetMethod("SetMiniGame");
+                if (_setMiniGame != null)
                 {
-                    _miniGameID.Invoke(_driver, new object[] { _minigameId, _miniamename });
+                    _setMiniGame.Invoke(_driver, new object[] { InitMiniGame.MiniGameId, InitMiniGame.MiniGameName });
                 }
             }
 
